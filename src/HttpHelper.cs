@@ -28,15 +28,18 @@ namespace DataceptorLib
       }
 
       // Throws WebException for non-success status codes instead of returning a response.
-      HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
-      string content = new StreamReader(resp.GetResponseStream()).ReadToEnd();
-      StringBuilder headersBuilder = new StringBuilder();
-      foreach (string headerName in resp.Headers.AllKeys)
+      using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
+      using (StreamReader reader = new StreamReader(resp.GetResponseStream()))
       {
-        headersBuilder.AppendLine(string.Format("{0}: {1}", headerName, resp.Headers[headerName]));
+        string content = reader.ReadToEnd();
+        StringBuilder headersBuilder = new StringBuilder();
+        foreach (string headerName in resp.Headers.AllKeys)
+        {
+          headersBuilder.AppendLine(string.Format("{0}: {1}", headerName, resp.Headers[headerName]));
+        }
+        headers = headersBuilder.ToString();
+        return content;
       }
-      headers = headersBuilder.ToString();
-      return content;
     }
 
     public string UriEscapeDataString(string input)
