@@ -62,8 +62,7 @@ namespace DataceptorLib
         }
         else
         {
-          byte[] bretVal = client.UploadFile(url, fileName);
-          retVal = Encoding.UTF8.GetString(bretVal);
+          retVal = Encoding.UTF8.GetString(client.UploadFile(url, fileName));
         }
       }
       return retVal;

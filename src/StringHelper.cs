@@ -13,10 +13,7 @@ namespace DataceptorLib
 
     public string Format(string formatString, object value)
     {
-      string retVal;
-      retVal = string.Format(new DataceptorFormatter(), formatString, value);
-
-      return retVal;
+      return string.Format(new DataceptorFormatter(), formatString, value);
     }
 
     public string ReplaceEx(string formatString, string stringValue)
@@ -66,9 +63,7 @@ namespace DataceptorLib
               }
               else if (formatString.StartsWith("R:"))
               {
-                var regexp = pair[0];
-
-                var regex = new Regex(regexp);
+                var regex = new Regex(pair[0]);
 
                 if (regex.IsMatch(stringValue))
                 {
